@@ -68,6 +68,58 @@ namespace SocketCom
         LastStatusID_string
     }
 
+    public enum EnumDomeStatusID_int
+    {
+        SocketServerInterfaceVersion = 0,
+        FirmwareVersion = 1,
+        HW_Config = 2,
+        ShutterStatus = 3,
+        AzMoveMode = 4,
+        AzimuthPosition = 5,
+        AzimuthCPR = 6
+    }
+
+    public enum EnumDomeStatusID_bool
+    {
+        AtHome = 0,
+        AtPark = 1,
+        Slaved = 2
+    }
+
+    public enum EnumDomeStatusID_double
+    {
+        Azimuth = 0
+    }
+
+    public enum EnumDevices
+    {
+        Dome = 0
+    }
+
+    public enum EnumHardwareConfig
+    {
+        ShutterOnly = 0,
+        OpenClosedDome = 1     // all hardware, including azimuth
+    }
+
+    public enum EnumShutterStatus
+    {
+        Opened = 0,
+        Closed = 1,
+        Opening = 2,
+        Closing = 3,
+        NotConnected = 4
+    }
+
+    public enum EnumAzimuthMoveMode
+    {
+        NoAzMotion = 0,
+        GoTo = 1,
+        Aborting = 2,
+        FindingHome = 3,
+        ParkingAz = 4
+    }
+
     public enum PacketTypes
     {
         QueryPacket         = 61,
