@@ -41,6 +41,8 @@ namespace DomeClient
             if (equals > 0)
             {
                 PropertyInfo property = typeof(Dome).GetProperty(line.Substring(0, equals).Trim());
+                if (property == null)
+                    throw new MissingMemberException("Dome", line.Substring(0, equals).Trim());
                 property.SetValue(dome, Convert.ChangeType(line.Substring(equals + 1).Trim(), property.PropertyType, CultureInfo.InvariantCulture));
                 return null;
             }
