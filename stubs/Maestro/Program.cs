@@ -1,6 +1,6 @@
 // Stand-in for the Maestro program: starts the simulated dome's server and runs until stopped.
 // Options: --shutter-only, --no-shutter, --firmware N (default 43),
-// --interface-version N (default 1000000).
+// --interface-version N (default 1).
 using System;
 using System.Threading;
 
@@ -11,7 +11,7 @@ namespace MaestroStandIn
         public static void Main(string[] args)
         {
             int firmware = 43;
-            int interfaceVersion = 1000000;
+            int interfaceVersion = 1;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--firmware")

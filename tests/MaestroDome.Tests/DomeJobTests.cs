@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using ASCOM;
 using ASCOM.DeviceInterface;
@@ -30,7 +31,7 @@ namespace MaestroDome.Tests
         [Fact]
         public void Connect_RefusesOldMaestro()
         {
-            StartMaestro(interfaceVersion: 999999);
+            StartMaestro(interfaceVersion: 0);
             Assert.Throws<DriverException>(() => dome.Connected = true);
             Assert.False(dome.Connected);
         }
@@ -141,12 +142,14 @@ namespace MaestroDome.Tests
             Connect();
             dome.SyncToAzimuth(90);
             dome.SetPark();
+            // Slewing holds, past the latch, until the dome stands at home or park
+            void WaitForStop(Func<bool> atTarget) => WaitFor(() => { bool slewing = dome.Slewing; Assert.True(slewing || atTarget()); return !slewing; });
             dome.FindHome();
-            WaitFor(() => dome.AtHome);
+            WaitForStop(() => dome.AtHome);
             Assert.False(dome.AtPark);
 
             dome.Park();
-            WaitFor(() => dome.AtPark);
+            WaitForStop(() => dome.AtPark);
             Assert.Equal(90, dome.Azimuth);
         }
 

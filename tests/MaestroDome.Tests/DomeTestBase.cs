@@ -17,7 +17,7 @@ namespace MaestroDome.Tests
         protected readonly Dome dome = new Dome();
         protected DomeServer maestro;
 
-        protected void StartMaestro(bool shutterOnly = false, bool noShutter = false, int firmware = 43, int interfaceVersion = 1000000)
+        protected void StartMaestro(bool shutterOnly = false, bool noShutter = false, int firmware = 43, int interfaceVersion = 1)
         {
             maestro = new DomeServer(new SimulatedDome(shutterOnly, noShutter, firmware, interfaceVersion));
             maestro.Start();

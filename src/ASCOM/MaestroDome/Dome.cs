@@ -29,7 +29,7 @@ namespace ASCOM.MaestroDome
 		private const string notConnectedString = "Not connected to Maestro or Maestro is not connected to the dome controller.";
 		
 		private string driverVersion = null;
-		private int minSocketServerInterfaceVersion = 1000000; // something unreasonably high
+		private int minSocketServerInterfaceVersion = 1; // the first socket server interface version
 		SocketClient socketClient;
 		private int firwmareVersion = 0;
 		
@@ -608,11 +608,9 @@ namespace ASCOM.MaestroDome
 							switch(move_mode)
 							{
 								// These modes are reported as not slewing, as is any configuration
-								// without azimuth.
+								// without azimuth; finding home and parking are slewing.
 								case EnumAzimuthMoveMode.NoAzMotion:
 								case EnumAzimuthMoveMode.Aborting:
-								case EnumAzimuthMoveMode.FindingHome:
-								case EnumAzimuthMoveMode.ParkingAz:
 									slewing = false;
 									break;
 								default:
