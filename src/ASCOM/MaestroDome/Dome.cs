@@ -31,7 +31,7 @@ namespace ASCOM.MaestroDome
 		private string driverVersion = null;
 		private int minSocketServerInterfaceVersion = 1; // the first socket server interface version
 		SocketClient socketClient;
-		private int firwmareVersion = 0;
+		private int firmwareVersion = 0;
 		
 		private const long clockTicksPerMillisecond = 10000;
 		private const int baseStatusLoopLatency = 1250; // about 1.25 sec latency in status loop
@@ -100,10 +100,10 @@ namespace ASCOM.MaestroDome
 					}
 					
 					// query firmware version
-					firwmareVersion = socketClient.QueryStatus_int(EnumDomeStatusID_int.FirmwareVersion);
+					firmwareVersion = socketClient.QueryStatus_int(EnumDomeStatusID_int.FirmwareVersion);
 					// Firmware 43 and later uses 1250 ms; earlier firmware uses 1250 + 500 = 1750
 					// ms. This value sizes every motion and sync latch.
-					if (firwmareVersion >= 43)
+					if (firmwareVersion >= 43)
 						dynamicStatusLatency = baseStatusLoopLatency;
 					else 
 						dynamicStatusLatency = baseStatusLoopLatency + latencyAdderOldFirmware;   // older firmware have a longer poll time
