@@ -321,7 +321,7 @@ namespace ASCOM.MaestroDome
 				if (doThrow)
 					throw new ASCOM.PropertyNotImplementedException("Azimuth property not supported for shutter-only controllers");
 				else
-					return (double)0;
+					return 0;
 			}
 		}
 
@@ -976,7 +976,7 @@ namespace ASCOM.MaestroDome
 			// Math.Round rounds halves to even. With 1000 counts per revolution, 90.0 degrees
 			// gives 250, 0.18 degrees gives 0.5 and rounds to 0, and 0.54 gives 1.5 and rounds to
 			// 2.
-			int posTarget = (int)Math.Round(azimuth / 360.0 * ((double)azCPR));
+			int posTarget = (int)Math.Round(azimuth / 360.0 * azCPR);
 			// A full turn wraps to zero: 360.0 gives 1000, and 359.9 also rounds to 1000, so both
 			// are sent as 0.
 			if (posTarget >= azCPR)
