@@ -118,8 +118,7 @@ namespace ASCOM.MaestroDome
 			// window any other way skips the write.
 			using (SetupDialogForm F = new SetupDialogForm(this.DriverVersion))
 			{
-				var result = F.ShowDialog();
-				if (result == System.Windows.Forms.DialogResult.OK)
+				if (F.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				{
 					this.WriteProfile(); // Persist device configuration values to the ASCOM Profile store
 				}
@@ -151,8 +150,7 @@ namespace ASCOM.MaestroDome
 			// the shared handler.
 			if (command.Length >= 4 && command[0] == 'B') 
 			{
-				string comStr = command.Substring(0, 4);
-				switch (comStr)
+				switch (command.Substring(0, 4))
 				{
 					case "BGdl":  // get dynamic latency
 						return dynamicStatusLatency.ToString();
@@ -161,9 +159,8 @@ namespace ASCOM.MaestroDome
 						// "BSdl2000" sets 2000. A value outside 500 to 4999, or one that does not
 						// parse as an integer, is ignored, and an empty string is returned either
 						// way.
-						string comStrVal = command.Substring(4);
 						int val;
-						if (int.TryParse(comStrVal, out val))
+						if (int.TryParse(command.Substring(4), out val))
 						{
 							// value must be sufficient to read 18 bytes
 							if (val >= latencyAdderOldFirmware  &&  val < 5000)
@@ -604,8 +601,7 @@ namespace ASCOM.MaestroDome
 					{
 						if (socketClient.QueryStatus_int(EnumDomeStatusID_int.HW_Config) == (int)EnumHardwareConfig.OpenClosedDome) // EnumHardwareConfig.OpenClosedDome = all hardware, including azimuth
 						{
-							EnumAzimuthMoveMode move_mode = (EnumAzimuthMoveMode)socketClient.QueryStatus_int(EnumDomeStatusID_int.AzMoveMode);
-							switch(move_mode)
+							switch((EnumAzimuthMoveMode)socketClient.QueryStatus_int(EnumDomeStatusID_int.AzMoveMode))
 							{
 								// These modes are reported as not slewing, as is any configuration
 								// without azimuth; finding home and parking are slewing.
@@ -822,8 +818,7 @@ namespace ASCOM.MaestroDome
 					doThrow = true;
 				else
 				{
-					string targetStr = targetString(azimuth);
-					CommonMembers.SendATCL_Command("DSgo" + targetStr);
+					CommonMembers.SendATCL_Command("DSgo" + targetString(azimuth));
 					slewingLatchTimeout = System.DateTime.Now.Ticks + (dynamicStatusLatency * clockTicksPerMillisecond); // latch time includes a function of status loop latency and possible GOTO latency
 				}
 			}
@@ -853,8 +848,7 @@ namespace ASCOM.MaestroDome
 					doThrow = true;
 				else
 				{
-					string targetStr = targetString(azimuth);
-					CommonMembers.SendATCL_Command("DSca" + targetStr);
+					CommonMembers.SendATCL_Command("DSca" + targetString(azimuth));
 					
 					// Stored as requested, so a sync to 360.0 reads back as 360 during the latch
 					// although count 0 was sent.
